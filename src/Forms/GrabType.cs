@@ -1,0 +1,6 @@
+namespace LandeTra.Forms {
+    public enum GrabType {
+        Screen,
+        Region
+    }
+}

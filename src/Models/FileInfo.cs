@@ -1,0 +1,7 @@
+namespace LandeTra.Models {
+    /// <summary>
+    /// A file of a product version, as ProductVersionModel.FilesList writes and reads it.
+    /// </summary>
+    public class FileInfo : IFileInfo {
+    }
+}

@@ -1,0 +1,4 @@
+namespace LandeTra.Models {
+    public interface IProductVersion {
+    }
+}
