@@ -118,6 +118,7 @@ namespace LandeTra.Forms {
                 // The raster op fills the destination area with a solid colour, so parts not
                 // covered by any monitor are not left undefined.
                 BitBlt(destHdc, 0, 0, width, height, hDC.ToInt32(), 0, 0, 0x00FF0062);
+                g.ReleaseHdc(hDC);
                 g.Dispose();
                 bmp.Dispose();
             }
