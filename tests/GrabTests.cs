@@ -53,6 +53,20 @@ namespace LandeTra.Tests {
         }
 
         [Fact]
+        public void DragUpAndLeftDrawsTheRedFrame() {
+            var overlay = OpenOverlay("bRegion");
+            var bounds = Screen.AllScreens[overlay.ScreenNumber].Bounds;
+            Raise(overlay, "OnMouseDown", 200, 200);
+            Raise(overlay, "OnMouseMove", 50, 50);
+            var area = new Bitmap(new MemoryStream(
+                PrintScreenForm.CaptureScreen(bounds.X + 40, bounds.Y + 40, 170, 170)));
+            var red = Enumerable.Range(0, 170 * 170)
+                .Count(i => area.GetPixel(i % 170, i / 170).ToArgb() == Color.Red.ToArgb());
+            Raise(overlay, "OnMouseUp", 50, 50);
+            Assert.True(red > 0);
+        }
+
+        [Fact]
         public void CaptureScreenKeepsTheScreenAndIsWhitePastItsEdge() {
             var right = Screen.AllScreens.Max(screen => screen.Bounds.Right);
             using (var form = new Form {

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Xml.Linq;
 using System.Xml.Serialization;
@@ -30,6 +31,17 @@ namespace LandeTra.Tests {
             Assert.Equal(2, read.FileCount);
             Assert.Equal(2, read.Files.Count);
             Assert.Equal(0, new ProductVersionModel().FileCount);
+        }
+
+        private class OtherFile : IFileInfo {
+        }
+
+        [Fact]
+        public void AddFileRefusesAFileThatIsNotAFileInfo() {
+            var model = new ProductVersionModel();
+            model.AddFile(new FileInfo());
+            Assert.Throws<InvalidCastException>(() => model.AddFile(new OtherFile()));
+            Assert.Equal(1, model.FileCount);
         }
     }
 }

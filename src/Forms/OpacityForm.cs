@@ -82,8 +82,9 @@ namespace LandeTra.Forms {
                 var g = CreateGraphics();
                 var fillBrush = new SolidBrush(Color.Blue);
                 var pen = new Pen(Color.Red, 5);
-                // Width and height go negative when the drag moves up or left of the start point.
-                var firstPoint = new Rectangle(xMouse, yMouse, newX - xMouse, newY - yMouse);
+                // Built from the smaller corner, so a drag up or left of the start point draws too.
+                var firstPoint = new Rectangle(Math.Min(xMouse, newX), Math.Min(yMouse, newY),
+                    Math.Abs(newX - xMouse), Math.Abs(newY - yMouse));
                 g.DrawRectangle(pen, firstPoint);
                 g.Dispose();
                 label1.Text = string.Format("{0} / {1}", e.X, e.Y);

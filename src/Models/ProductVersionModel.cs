@@ -36,9 +36,9 @@ namespace LandeTra.Models {
                 FilesList = new List<FileInfo>();
             }
 
-            // An IFileInfo that is not a FileInfo is stored as null, and Files then holds that
-            // null too.
-            FilesList.Add(fileInfo as FileInfo);
+            // Only a FileInfo can be serialized; any other IFileInfo fails here with an
+            // InvalidCastException.
+            FilesList.Add((FileInfo)fileInfo);
         }
     }
 }
