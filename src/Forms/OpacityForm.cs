@@ -58,7 +58,7 @@ namespace LandeTra.Forms {
 
             if (GrabType == GrabType.Region) {
                 // The two corners may come in any order; GrabRegion sorts them.
-                MainForm.GrabRegion(ScreenNumber, xMouse, yMouse, newX, newY);
+                MainForm.GrabRegion(ScreenNumber, xMouse, yMouse, e.X, e.Y);
             }
         }
 
@@ -87,6 +87,8 @@ namespace LandeTra.Forms {
                     Math.Abs(newX - xMouse), Math.Abs(newY - yMouse));
                 g.DrawRectangle(pen, firstPoint);
                 g.Dispose();
+                pen.Dispose();
+                fillBrush.Dispose();
                 label1.Text = string.Format("{0} / {1}", e.X, e.Y);
             }
         }

@@ -93,7 +93,7 @@ namespace LandeTra.Forms {
             var _y = startY;
             var _dx = endX - startX + 1;
             var _dy = endY - startY + 1;
-            this.Visible = true;
+            this.Visible = false;
             return CaptureScreen((screens[sc].Bounds.X + _x), (screens[sc].Bounds.Y + _y), _dx, _dy);
         }
 
