@@ -12,8 +12,8 @@ namespace LandeTra.Forms {
         /// One overlay per monitor; xstart and ystart are that monitor's bounds in virtual-screen
         /// coordinates, so mouse positions come out relative to the monitor.
         /// </summary>
-        public OpacityForm(PrintScreenForm printScreenForm, string cursorText, int xstart, int ystart, int xwidth,
-            int ywidth, int screenNumber) {
+        public OpacityForm(PrintScreenForm printScreenForm, string cursorText, int xstart, int ystart, int width,
+            int height, int screenNumber) {
             // User paint with double buffering keeps the per-move Refresh and redraw of the
             // rectangle from flickering.
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.DoubleBuffer
@@ -25,7 +25,7 @@ namespace LandeTra.Forms {
             AutoScaleDimensions = new SizeF(6F, 13F);
             AutoScaleMode = AutoScaleMode.Font;
             ShowInTaskbar = false;
-            ClientSize = new Size(xwidth, ywidth);
+            ClientSize = new Size(width, height);
             ScreenNumber = screenNumber;
             ControlBox = false;
             CursorText = cursorText;
@@ -37,7 +37,7 @@ namespace LandeTra.Forms {
             Location = new Point(xstart, ystart);
             // MouseUp also fires OpacityForm_MouseUp, wired in InitializeComponent; which of the
             // two handlers runs first depends on the order they were subscribed.
-            MouseUp += Click;
+            MouseUp += DeleteForms;
             MouseDown += OnMouseDown;
             MouseMove += OnMouseMove;
         }
@@ -63,8 +63,7 @@ namespace LandeTra.Forms {
         }
 
         private void OnMouseDown(object sender, MouseEventArgs e) {
-            var eventMouse = e.Button;
-            if (eventMouse == MouseButtons.Left) {
+            if (e.Button == MouseButtons.Left) {
                 mouseLeftDown = 1;
                 xMouse = e.X;
                 yMouse = e.Y;
@@ -80,20 +79,18 @@ namespace LandeTra.Forms {
                 newY = e.Y;
 
                 var g = CreateGraphics();
-                var fillBrush = new SolidBrush(Color.Blue);
                 var pen = new Pen(Color.Red, 5);
                 // Built from the smaller corner, so a drag up or left of the start point draws too.
-                var firstPoint = new Rectangle(Math.Min(xMouse, newX), Math.Min(yMouse, newY),
+                var frame = new Rectangle(Math.Min(xMouse, newX), Math.Min(yMouse, newY),
                     Math.Abs(newX - xMouse), Math.Abs(newY - yMouse));
-                g.DrawRectangle(pen, firstPoint);
+                g.DrawRectangle(pen, frame);
                 g.Dispose();
                 pen.Dispose();
-                fillBrush.Dispose();
                 label1.Text = string.Format("{0} / {1}", e.X, e.Y);
             }
         }
 
-        private void Click(object sender, EventArgs e) {
+        private void DeleteForms(object sender, EventArgs e) {
             MainForm.DeleteForms();
         }
 
