@@ -71,10 +71,10 @@ namespace LandeTra.Forms {
         }
 
         /// <summary>
-        /// Corner coordinates are relative to monitor sc; the result is an inclusive pixel
-        /// rectangle, e.g. corners (10,5) and (3,20) give x 3, y 5, width 8, height 16.
+        /// Corner coordinates are relative to monitor screenNumber; the result is an inclusive
+        /// pixel rectangle, e.g. corners (10,5) and (3,20) give x 3, y 5, width 8, height 16.
         /// </summary>
-        public byte[] smallscreengrab(int sc, int x, int y, int x1, int y1) {
+        public byte[] smallscreengrab(int screenNumber, int x, int y, int x1, int y1) {
             var screens = Screen.AllScreens;
 
             // Assumes formList holds one overlay per current screen.
@@ -89,12 +89,9 @@ namespace LandeTra.Forms {
             var startY = Math.Min(y, y1);
             var endY = Math.Max(y, y1);
 
-            var _x = startX;
-            var _y = startY;
-            var _dx = endX - startX + 1;
-            var _dy = endY - startY + 1;
             this.Visible = false;
-            return CaptureScreen((screens[sc].Bounds.X + _x), (screens[sc].Bounds.Y + _y), _dx, _dy);
+            return CaptureScreen(screens[screenNumber].Bounds.X + startX, screens[screenNumber].Bounds.Y + startY,
+                endX - startX + 1, endY - startY + 1);
         }
 
         /// <summary>
@@ -117,7 +114,7 @@ namespace LandeTra.Forms {
 
                 // The raster op fills the destination area with a solid colour, so parts not
                 // covered by any monitor are not left undefined.
-                BitBlt(destHdc, 0, 0, width, height, hDC.ToInt32(), 0, 0, 0x00FF0062);
+                BitBlt(destHdc, 0, 0, width, height, hDC.ToInt32(), 0, 0, (int)CopyPixelOperation.Whiteness);
                 g.ReleaseHdc(hDC);
                 g.Dispose();
                 bmp.Dispose();
@@ -145,18 +142,19 @@ namespace LandeTra.Forms {
                 // The overlap is clipped to the monitor, and the copy goes to the same offset in
                 // the destination, e.g. request x 1800 width 400 against a monitor from 1920: copy
                 // from 1920, placed at 120, width 280.
-                var _x = x < screensD[i].Bounds.X ? screensD[i].Bounds.X : x;
-                var _dx = x + width > screensD[i].Bounds.X + screensD[i].Bounds.Width
+                var left = x < screensD[i].Bounds.X ? screensD[i].Bounds.X : x;
+                var right = x + width > screensD[i].Bounds.X + screensD[i].Bounds.Width
                     ? screensD[i].Bounds.X + screensD[i].Bounds.Width
                     : x + width;
-                var _y = y < screensD[i].Bounds.Y ? screensD[i].Bounds.Y : y;
-                var _dy = y + height > screensD[i].Bounds.Y + screensD[i].Bounds.Height
+                var top = y < screensD[i].Bounds.Y ? screensD[i].Bounds.Y : y;
+                var bottom = y + height > screensD[i].Bounds.Y + screensD[i].Bounds.Height
                     ? screensD[i].Bounds.Y + screensD[i].Bounds.Height
                     : y + height;
 
                 // The extra flag in this raster op includes layered windows, such as the
                 // semi-transparent overlays, in the copy.
-                BitBlt(destHdc, (_x - x), (_y - y), (_dx - _x), (_dy - _y), srcHdc, _x, _y, 0x40CC0020);
+                BitBlt(destHdc, left - x, top - y, right - left, bottom - top, srcHdc, left, top,
+                    (int)(CopyPixelOperation.SourceCopy | CopyPixelOperation.CaptureBlt));
             }
 
             // FromHbitmap makes its own copy, so the GDI bitmap can be deleted after it; the
@@ -203,17 +201,17 @@ namespace LandeTra.Forms {
             }
 
             screenCount = screens.Length;
-            var formi = new OpacityForm[screenCount];
+            var overlays = new OpacityForm[screenCount];
 
             var cursorText = "";
 
             int i = 0;
             foreach (Screen screen in Screen.AllScreens) {
-                formi[i] = new OpacityForm(this, cursorText, screen.Bounds.X, screen.Bounds.Y, screen.Bounds.Width,
+                overlays[i] = new OpacityForm(this, cursorText, screen.Bounds.X, screen.Bounds.Y, screen.Bounds.Width,
                     screen.Bounds.Height, i) { Tag = Guid.NewGuid().ToString() };
-                formi[i].GrabType = grabType;
-                formi[i].Show();
-                formList.Add(formi[i]);
+                overlays[i].GrabType = grabType;
+                overlays[i].Show();
+                formList.Add(overlays[i]);
                 i++;
             }
         }
