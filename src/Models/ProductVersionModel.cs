@@ -11,7 +11,7 @@ namespace LandeTra.Models {
         /// <summary>
         /// Derived from FilesList, so it is never null and reads 0 when FilesList is null.
         /// </summary>
-        public int FileCount { get { return Files.Count; } }
+        public int FileCount { get { return FilesList?.Count ?? 0; } }
         public string UpdateType { get; set; }
         public string ServerLocationFolder { get; set; }
         [XmlIgnore]
